@@ -30,13 +30,11 @@ namespace GenDocCli
                 string okLogFile = args[2];
                 string errorLogFile = args[3];
                 string logLevel = args[4];
-                // A non-numeric count throws here before logging is configured, so the catch below
-                // logs through an unconfigured logger.
+                NLogConfigurator.Configure(logFile, logLevel);
                 int trancheSize = int.Parse(args[5]);
                 int nopauseAnzahl = int.Parse(args[6]);
                 int pauseSeconds = int.Parse(args[7]);
 
-                NLogConfigurator.Configure(logFile, logLevel);
                 Logger.Info("Programmstart");
 
                 if (!Directory.Exists(targetDir))
