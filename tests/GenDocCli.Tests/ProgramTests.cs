@@ -38,9 +38,9 @@ namespace GenDocCli.Tests
             return (int)typeof(NLogConfigurator).Assembly.EntryPoint.Invoke(null, new object[] { args });
         }
 
-        private int Run(string tranche = "100", string nopause = "100", string logLevel = "INFO")
+        private int Run(string tranche = "100", string nopause = "100")
         {
-            return Start(PathOf("in"), PathOf("app.log"), PathOf("ok.log"), PathOf("err.log"), logLevel, tranche, nopause, "0");
+            return Start(PathOf("in"), PathOf("app.log"), PathOf("ok.log"), PathOf("err.log"), "INFO", tranche, nopause, "0");
         }
 
         private void WriteJson(params string[] contents)
