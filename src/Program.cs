@@ -85,13 +85,13 @@ namespace GenDocCli
             catch (Exception ex)
             {
                 Logger.Fatal(ex, "Unerwarteter Fehler");
-                Logger.Error(ex, "Unerwarteter Fehler");
                 return 99;
             }
         }
 
         /// <summary>
-        /// Every outcome ends in a rename, so a processed file never matches *.json again.
+        /// Every outcome ends in a rename, so a processed file never matches *.json again, unless
+        /// the rename itself fails.
         /// </summary>
         static void ProcessFile(string file, ApiClient apiClient, string okLogFile, string errorLogFile)
         {
@@ -123,7 +123,15 @@ namespace GenDocCli
                 // file name.
                 File.AppendAllText(errorLogFile,
                     string.Format("{0:yyyy-MM-dd HH:mm:ss};{1};{2}{3}", DateTime.Now, Path.GetFileName(file), ex.Message, Environment.NewLine));
-                RenameFile(file, ".err");
+                try
+                {
+                    RenameFile(file, ".err");
+                }
+                catch (Exception renameEx)
+                {
+                    // The file keeps its name and is taken up again by the next run.
+                    Logger.Error(renameEx, "Datei konnte nicht umbenannt werden: {0}", Path.GetFileName(file));
+                }
                 Logger.Error(ex, "Fehler bei Verarbeitung von {0}", Path.GetFileName(file));
             }
         }

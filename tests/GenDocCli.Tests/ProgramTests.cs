@@ -75,7 +75,9 @@ namespace GenDocCli.Tests
         [Fact]
         public void UnreachableApiRenamesToErrAndLogsTheMessage()
         {
-            WriteJson("{}");
+            WriteJson("{}", "{}");
+            // A folder in the way keeps b.json from being renamed; the batch goes on all the same.
+            Directory.CreateDirectory(PathOf("in/b.json.err"));
             object api = Settings["API"];
             Settings["API"] = "http://localhost:1/API/DokumentGenerator";
             try
@@ -88,9 +90,11 @@ namespace GenDocCli.Tests
             }
 
             Assert.True(File.Exists(PathOf("in/a.json.err")));
-            string[] fields = Assert.Single(File.ReadAllLines(PathOf("err.log"))).Split(';');
+            Assert.True(File.Exists(PathOf("in/b.json")));
+            var errLines = File.ReadAllLines(PathOf("err.log"));
+            Assert.Equal(2, errLines.Length);
+            string[] fields = errLines.Single(line => line.Contains(";a.json;")).Split(';');
             Assert.Equal(3, fields.Length);
-            Assert.Equal("a.json", fields[1]);
             Assert.Contains("Fehler bei Verarbeitung von a.json|System.Net.Http.HttpRequestException: " + fields[2], File.ReadAllText(PathOf("app.log")));
         }
 
